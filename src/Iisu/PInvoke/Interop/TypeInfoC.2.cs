@@ -1,0 +1,55 @@
+using Iisu;
+
+namespace Iisu.PInvoke.Interop
+{
+	/// <summary>
+	/// Same ids as TypeInfoDefinition, written in hex. Both lists must stay equal.
+	/// </summary>
+	internal enum TypeInfoC : uint
+	{
+		VOID_TYPE_ID = 0x0,
+		UNKNOWN_TYPE_ID = 0x1,
+		INTERNAL_TYPE_ID = 0x2,
+		UNKNOWN_TYPE_METAINFO_ID = 0x3,
+		INTERNAL_TYPE_METAINFO_ID = 0x4,
+		FUNCTION_UNKNOWN_TYPE_METAINFO_ID = 0x5,
+		FUNCTION_INTERNAL_TYPE_METAINFO_ID = 0x6,
+		FUNCTION_UNKNOWN_TYPE_ID = 0x7,
+		FUNCTION_INTERNAL_TYPE_ID = 0x8,
+		BOOL_ID = 0xf4240,
+		CHAR_ID = 0xf424a,
+		FLOAT_ID = 0xf4254,
+		INT8T_ID = 0xf425e,
+		INT16T_ID = 0xf4268,
+		INT32T_ID = 0xf4272,
+		INT64T_ID = 0xf427c,
+		UINT8T_ID = 0xf4286,
+		UINT16T_ID = 0xf4290,
+		UINT32T_ID = 0xf429a,
+		UINT64T_ID = 0xf42a4,
+		COLOR4C_ID = 0xf42ae,
+		COLOR4F_ID = 0xf42b8,
+		ENUM_ID = 0xf42c2,
+		FRAME_ID = 0xf42cc,
+		IMAGE_ID = 0xf42d6,
+		MATRIX3_ID = 0xf42e0,
+		MATRIX4_ID = 0xf42ea,
+		QUATERNION_ID = 0xf42f4,
+		STRING_ID = 0xf42fe,
+		VECTOR2_ID = 0xf4308,
+		VECTOR2I_ID = 0xf4312,
+		VECTOR3_ID = 0xf431c,
+		VECTOR3I_ID = 0xf4326,
+		VECTOR4_ID = 0xf4330,
+		VERTEX_ID = 0xf433a,
+		ATTRIBUTES_ID = 0x1e8480,
+		ENUMMAPPER_ID = 0x1e848a,
+		ERROR_ID = 0x1e8494,
+		FUNCTIONTYPEINFO_ID = 0x1e849e,
+		IMAGEINFOS_ID = 0x1e84a8,
+		IMAGESIZER_ID = 0x1e84b2,
+		RAWDATA_ID = 0x1e84bc,
+		RESULT_ID = 0x1e84c6,
+		TYPEINFO_ID = 0x1e84d0
+	}
+}
