@@ -38,7 +38,7 @@ namespace FlexNet
 			// process-wide, so other threads see the change too.
 			string sdkDir = System.Environment.GetEnvironmentVariable("IISU_SDK_DIR");
 			if ( !string.IsNullOrEmpty(sdkDir)) {
-				sdkDir += "\\bin";
+				sdkDir = System.IO.Path.Combine(sdkDir, "bin");
 				System.Environment.CurrentDirectory = sdkDir;
 			}
 			

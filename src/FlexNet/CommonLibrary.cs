@@ -175,7 +175,7 @@ namespace FlexNet
 				// For example, IISU_SDK_DIR set to C:\iisu gives C:\iisu\bin. The native init then
 				// runs with that folder as working directory, so relative lookups made during init
 				// are taken against the SDK bin folder rather than the caller's directory.
-				sdkLibPath += "\\bin";
+				sdkLibPath = System.IO.Path.Combine(sdkLibPath, "bin");
 				Environment.CurrentDirectory = sdkLibPath;
 			}
 

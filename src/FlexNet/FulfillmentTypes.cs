@@ -56,6 +56,11 @@ namespace FlexNet
         /// The fulfillment record has been activated from a publisher activation utility and the transaction IS overdrawn.
         /// </summary>
         [Description("Publisher Overdraft Activation")]
-        publisherOverdraftActivation
+        publisherOverdraftActivation,
+        /// <summary>
+        /// The fulfillment record licenses a suite of products rather than one product.
+        /// </summary>
+        [Description("Suite")]
+        suite
     }
 }

@@ -23,7 +23,7 @@ namespace Iisu
         public static class System
         {
             [Event("SYSTEM.Error")]
-            public delegate void Error(string name, Iisu.Error error, bool isFatal);
+            public delegate void Error(string name, global::Iisu.Error error, bool isFatal);
 
             /// <summary>
             /// A generic event that carries its name and untyped parameters.

@@ -166,7 +166,8 @@ namespace Iisu
                 // An empty variable counts as unset, so the registry is consulted instead.
                 binDir = Path.Combine(binDir, "bin");
             }
-            else
+            // The registry exists on Windows only; elsewhere IISU_SDK_DIR is the only source.
+            else if (Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
                 RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Gartemex\iisu SDK", false);
                 if (key == null)

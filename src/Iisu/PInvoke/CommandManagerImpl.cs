@@ -740,4 +740,84 @@ namespace Iisu.PInvoke {
 			}
 		}
 	}
+
+    // CommandManagerOperation DotNet implementation
+    class CommandManagerOperationImp<T> : ICommandManagerOperation<T> {
+        readonly CommandManagerImpl _commandManager;
+        ulong _commandCallerID;
+        FunctionTypeInfoC _functionTypeInfo;
+
+        public CommandManagerOperationImp(CommandManagerImpl commandManager, ulong commandCallerID, FunctionTypeInfoC functionTypeInfo) {
+            _commandManager = commandManager;
+            _commandCallerID = commandCallerID;
+            _functionTypeInfo = functionTypeInfo;
+        }
+
+        public T WaitForReturnValue() {
+            TypeInfoC returnType = _functionTypeInfo.GetReturnTypeInfo();
+            // The return wrapper is stripped so the buffer matches the bare value type written by
+            // native code.
+            returnType = returnType.RemoveReturn();
+
+            CommandManagerImpl.INativeObject iBuffer = CommandManagerImpl.NativeDataFactory.CreateObjectFromNativeType(returnType);
+            if(iBuffer == null) throw new DotNetIisuException(string.Format("WaitForReturnValue: Unsupported native type '{0}' as return value", returnType.Name));
+            
+            try {
+                IntPtr ptr = iBuffer.Pin();
+                // The caller ID is passed by reference and may be updated by the native call.
+                ErrorC err = CommandManagerFunctions.SkCommandManager_waitForReturnValue(_commandManager.CommandManagerPtr, returnType, ref _commandCallerID, ptr);
+
+                // Runs before the error check so unmanaged memory is released when the call fails;
+                // it is skipped if the native call itself throws.
+                iBuffer.Unpin(); // Always unpin even if exception
+                if(!err.Success) throw err.CreateException();
+
+                // Cast fails with InvalidCastException if the converted object is not a T.
+                T r = (T) iBuffer.ConvertToManaged();
+                return r;
+            }
+            finally {
+                iBuffer.Dispose();
+            }
+        }
+
+        public bool IsReturnValueReady() {
+            bool res;
+            ErrorC err = CommandManagerFunctions.SkCommandManager_isReturnValueReady(_commandManager.CommandManagerPtr, _commandCallerID, out res);
+            if (!err.Success) throw err.CreateException();
+            return res;
+        }
+        public bool TryGetReturnValue(out T val)
+        {
+            TypeInfoC returnType = _functionTypeInfo.GetReturnTypeInfo();
+            // The return wrapper is kept only for the one type ID tested here; every other type is
+            // unwrapped as in WaitForReturnValue.
+            if (!returnType.IsReturn || returnType.TypeID != 2000070)
+                returnType = returnType.RemoveReturn();
+
+            CommandManagerImpl.INativeObject iBuffer = CommandManagerImpl.NativeDataFactory.CreateObjectFromNativeType(returnType);
+            if(iBuffer == null) throw new DotNetIisuException(string.Format("WaitForReturnValue: Unsupported native type '{0}' as return value", returnType.Name));
+            
+            try
+            {
+                IntPtr ptr = iBuffer.Pin();
+
+                ErrorC err = CommandManagerFunctions.SkCommandManager_tryGetReturnValue(_commandManager.CommandManagerPtr, returnType, ref _commandCallerID, ptr);
+                iBuffer.Unpin(); // Always unpin even if exception
+                // Any native failure, including a value not yet ready, is reported as false with
+                // default(T) rather than thrown.
+                if (!err.Success)
+                {
+                    val = default(T);
+                    return false;
+                }
+                val = (T)iBuffer.ConvertToManaged();
+                return true;
+            }
+            finally
+            {
+                iBuffer.Dispose();
+            }
+        }
+    }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Iisu.PInvoke.Interop;
-using Iisu.Pins;
 
 namespace Iisu.PInvoke
 {

@@ -9,7 +9,7 @@ using Iisu.PInvoke.Interop;
 
 namespace Iisu.PInvoke
 {
-    internal class EventManagerImpl : PInvoke.IEventManager
+    internal class EventManagerImpl : IEventManager
     {
         const string LogFile = "iisuNetEvents.log";
         /// <summary>
@@ -652,7 +652,7 @@ namespace Iisu.PInvoke
             {
                 typeInfo = typeInfo.RemoveReturn();
                 typeInfo = typeInfo.RemoveConstRef();
-                return typeInfo.TypeID == (uint)TypeInfoDefinition.RAW_DATA_ID;
+                return typeInfo.TypeID == (uint)TypeInfoDefinition.RAWDATA_ID;
             }
 
             public enum Origin { Iisu, DotNet };
@@ -677,7 +677,7 @@ namespace Iisu.PInvoke
                 }
 
                 bool result = _matchinDic.TryGetValue((TypeInfoDefinition)typeInfo.TypeID, out type);
-                if (!result && (Origin.Iisu == origin) && (uint)TypeInfoDefinition.RAW_DATA_ID == typeInfo.TypeID)
+                if (!result && (Origin.Iisu == origin) && (uint)TypeInfoDefinition.RAWDATA_ID == typeInfo.TypeID)
                 {
                     // only supported in eventlistenener not in commands (iisu -> .net)
                     result = true;
@@ -826,13 +826,13 @@ namespace Iisu.PInvoke
                                     // bytes. The whole block is copied at once, which assumes the
                                     // native elements are contiguous from index 0.
                                     int size = (int)(Marshal.SizeOf(internalManagedType) * elementCount);
-                                    IntPtr data = Iisu.PInvoke.Interop.SkArrayFunctions.SkArray_getElementPtr(ptr, typeinfo, 0);
+                                    IntPtr data = global::Iisu.PInvoke.Interop.SkArrayFunctions.SkArray_getElementPtr(ptr, typeinfo, 0);
                                     // The managed array must stay pinned so the GC cannot move it
                                     // during the raw memcpy. The handle is freed right after the
                                     // copy.
                                     GCHandle pinnedArray = GCHandle.Alloc(array, GCHandleType.Pinned);
                                     IntPtr pinnedPointer = Marshal.UnsafeAddrOfPinnedArrayElement(array, 0);
-                                    Iisu.PInvoke.Interop.IisuFunctions.WindowsFunctions.memcpy(pinnedPointer, data, size);
+                                    global::Iisu.PInvoke.Interop.IisuFunctions.WindowsFunctions.memcpy(pinnedPointer, data, size);
                                     pinnedArray.Free();
                                 }
                                 else
@@ -840,7 +840,7 @@ namespace Iisu.PInvoke
                                     // Other iisu types need special structural conversion like Data::ColorPatch
                                     for (int i = 0; i < elementCount; ++i)
                                     {
-                                        IntPtr elementPtr = Iisu.PInvoke.Interop.SkArrayFunctions.SkArray_getElementPtr(ptr, typeinfo, i);
+                                        IntPtr elementPtr = global::Iisu.PInvoke.Interop.SkArrayFunctions.SkArray_getElementPtr(ptr, typeinfo, i);
                                         // Each non-basic element is converted through this same
                                         // method, using the element type info with its array
                                         // wrapper removed.
@@ -871,7 +871,7 @@ namespace Iisu.PInvoke
                             // A skeleton comes wrapped in a native array. The struct is read from
                             // the array's data pointer, not from the pointer that was passed in.
                             Data.Skeleton skeleton = (Data.Skeleton)Marshal.PtrToStructure(
-                                Iisu.PInvoke.Interop.SkArrayFunctions.SkArray_getPtr((IntPtr)nativeObject, typeinfo),
+                                global::Iisu.PInvoke.Interop.SkArrayFunctions.SkArray_getPtr((IntPtr)nativeObject, typeinfo),
                                 typeof(Data.Skeleton));
                             return skeleton;
                         }

@@ -1,6 +1,6 @@
 using System;
+using System.Runtime.InteropServices;
 using Iisu.PInvoke.Interop;
-using Iisu.Pins;
 
 namespace Iisu.PInvoke
 {
@@ -20,5 +20,16 @@ namespace Iisu.PInvoke
 		}
 
         internal IntPtr func;
+
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        private delegate uint SizeFunction();
+
+        /// <summary>
+        /// Asks the native sizer function for the size it gives.
+        /// </summary>
+        public uint GetSize()
+        {
+            return Marshal.GetDelegateForFunctionPointer<SizeFunction>(func)();
+        }
 	}
 }

@@ -335,20 +335,4 @@ namespace Iisu.PInvoke
             return new HandleImpl(_context, shareHandle);
         }
     }
-
-    /// <summary>
-    /// Pairs a raw native enum id with the mapper used to interpret it. The mapper can be replaced
-    /// within the assembly.
-    /// </summary>
-    class EnumImpl : IEnum
-    {
-        public EnumImpl(uint id, IEnumMapper mapper)
-        {
-            this.Value = id;
-            this.EnumMapper = mapper;
-        }
-
-        public uint Value { get; private set; }
-        public IEnumMapper EnumMapper { get; internal set; }
-    }
 }

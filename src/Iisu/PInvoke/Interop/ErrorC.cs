@@ -13,7 +13,7 @@ namespace Iisu.PInvoke.Interop
 	{
 		[FieldOffset(0)]
 		ErrorCodes _errorCode;
-		[FieldOffset(0)]
+		[FieldOffset(4)]
 		int _moduleID;
 
 		[FieldOffset(8)]
