@@ -327,6 +327,19 @@ static int find_node(const Node *nodes, int count, const SkString *name)
         if (!strcmp(nodes[i].name, str_of(name))) return i;
     return -1;
 }
+static ErrorC node_name(const Node *nodes, int count, int index, SkString *name, const char *what)
+{
+    if (index < 0 || index >= count) return result(E_INVALID_INDEX, "no %s at index %d", what, index);
+    str_set(name, nodes[index].name, strlen(nodes[index].name));
+    return OK;
+}
+static ErrorC node_type(const Node *nodes, int count, const SkString *path, uint32_t *type, int code, const char *what)
+{
+    int node = find_node(nodes, count, path);
+    if (node < 0) return result(code, "unknown %s '%s'", what, str_of(path));
+    *type = nodes[node].type;
+    return OK;
+}
 
 typedef struct { int event; void *function; uint32_t type; } Listener;
 typedef struct { uint64_t id; uint32_t type; int32_t number; SkString text; } Pending;
@@ -614,10 +627,7 @@ ErrorC SkDevice_getDataName(Device *d, int32_t index, int32_t onlyRegisteredData
 ErrorC SkDevice_getDataType(Device *d, SkString *path, uint32_t *type)
 {
     (void)d;
-    int node = find_node(DATA, DATA_COUNT, path);
-    if (node < 0) return result(E_INVALID_DATA_PATH, "unknown data path '%s'", str_of(path));
-    *type = DATA[node].type;
-    return OK;
+    return node_type(DATA, DATA_COUNT, path, type, E_INVALID_DATA_PATH, "data path");
 }
 ErrorC SkDevice_getDataTypeName(Device *d, SkString *path, SkString *name)
 {
@@ -675,17 +685,12 @@ ErrorC SkDevice_getParameterCount(Device *d, int32_t *count) { (void)d; *count =
 ErrorC SkDevice_getParameterName(Device *d, int32_t index, SkString *name)
 {
     (void)d;
-    if (index < 0 || index >= PARAMETER_COUNT) return result(E_INVALID_INDEX, "no parameter at index %d", index);
-    str_set(name, PARAMETERS[index].name, strlen(PARAMETERS[index].name));
-    return OK;
+    return node_name(PARAMETERS, PARAMETER_COUNT, index, name, "parameter");
 }
 ErrorC SkDevice_getParameterType(Device *d, SkString *path, uint32_t *type)
 {
     (void)d;
-    int node = find_node(PARAMETERS, PARAMETER_COUNT, path);
-    if (node < 0) return result(E_INVALID_PATH, "unknown parameter path '%s'", str_of(path));
-    *type = PARAMETERS[node].type;
-    return OK;
+    return node_type(PARAMETERS, PARAMETER_COUNT, path, type, E_INVALID_PATH, "parameter path");
 }
 ErrorC SkDevice_registerParameter(Device *d, SkString *path, uint32_t type, int32_t *id)
 {
@@ -750,17 +755,12 @@ ErrorC SkEventManager_getEventCount(Manager *m, int32_t *count) { (void)m; *coun
 ErrorC SkEventManager_getEventName(Manager *m, uint32_t index, SkString *name)
 {
     (void)m;
-    if (index >= EVENT_COUNT) return result(E_INVALID_INDEX, "no event at index %u", index);
-    str_set(name, EVENTS[index].name, strlen(EVENTS[index].name));
-    return OK;
+    return node_name(EVENTS, EVENT_COUNT, (int)index, name, "event");
 }
 ErrorC SkEventManager_getEventType(Manager *m, SkString *name, uint32_t *type)
 {
     (void)m;
-    int event = find_node(EVENTS, EVENT_COUNT, name);
-    if (event < 0) return result(E_INVALID_PATH, "unknown event '%s'", str_of(name));
-    *type = EVENTS[event].type;
-    return OK;
+    return node_type(EVENTS, EVENT_COUNT, name, type, E_INVALID_PATH, "event");
 }
 ErrorC SkEventManager_registerCDeclEventListener(Manager *m, SkString *name, void *function, uint32_t type)
 {
@@ -800,17 +800,12 @@ ErrorC SkCommandManager_getCommandCount(Manager *m, int32_t *count) { (void)m; *
 ErrorC SkCommandManager_getCommandName(Manager *m, int32_t index, SkString *name)
 {
     (void)m;
-    if (index < 0 || index >= COMMAND_COUNT) return result(E_INVALID_INDEX, "no command at index %d", index);
-    str_set(name, COMMANDS[index].name, strlen(COMMANDS[index].name));
-    return OK;
+    return node_name(COMMANDS, COMMAND_COUNT, index, name, "command");
 }
 ErrorC SkCommandManager_getCommandType(Manager *m, SkString *name, uint32_t *type)
 {
     (void)m;
-    int command = find_node(COMMANDS, COMMAND_COUNT, name);
-    if (command < 0) return result(E_COMMAND_FAILED, "unknown command '%s'", str_of(name));
-    *type = COMMANDS[command].type;
-    return OK;
+    return node_type(COMMANDS, COMMAND_COUNT, name, type, E_COMMAND_FAILED, "command");
 }
 ErrorC SkCommandManager_sendCommand(Manager *m, SkString *name, uint32_t type, void **parameters, int32_t dropReturn, uint64_t *callerId)
 {
