@@ -49,6 +49,25 @@ namespace Iisu.Tests
         }
 
         [Fact]
+        public void DefaultHandleTakesItsBinDirectoryFromTheSdkVariable()
+        {
+            Environment.SetEnvironmentVariable("IISU_SDK_DIR", "/opt/sdk");
+            try
+            {
+                using (IHandle handle = Iisu.Context.CreateHandle())
+                {
+                    string value;
+                    handle.GetConfigString("IisuBinDir", out value);
+                    Assert.Equal(Path.Combine("/opt/sdk", "bin"), value);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("IISU_SDK_DIR", null);
+            }
+        }
+
+        [Fact]
         public void DisposedHandleInvalidatesItsDevice()
         {
             var s = new Session();
