@@ -619,8 +619,9 @@ ErrorC SkDevice_getDataCount(Device *d, int32_t onlyRegisteredData, int32_t *cou
 }
 ErrorC SkDevice_getDataName(Device *d, int32_t index, int32_t onlyRegisteredData, SkString *name)
 {
-    int node = onlyRegisteredData ? registered(d, index) : (index >= 0 && index < DATA_COUNT ? index : -1);
-    if (node < 0) return result(E_INVALID_INDEX, "no data at index %d", index);
+    if (!onlyRegisteredData) return node_name(DATA, DATA_COUNT, index, name, "data");
+    int node = registered(d, index);
+    if (node < 0) return result(E_INVALID_INDEX, "no registered data at index %d", index);
     str_set(name, DATA[node].name, strlen(DATA[node].name));
     return OK;
 }
@@ -694,10 +695,11 @@ ErrorC SkDevice_getParameterType(Device *d, SkString *path, uint32_t *type)
 }
 ErrorC SkDevice_registerParameter(Device *d, SkString *path, uint32_t type, int32_t *id)
 {
-    ErrorC e = SkDevice_getParameterType(d, path, (uint32_t *)id);
-    if (e.code) return e;
-    if ((uint32_t)*id != type) return result(E_INVALID_DATA_TYPE, "parameter '%s' is not of the given type", str_of(path));
-    *id = find_node(PARAMETERS, PARAMETER_COUNT, path);
+    (void)d;
+    int node = find_node(PARAMETERS, PARAMETER_COUNT, path);
+    if (node < 0) return result(E_INVALID_PATH, "unknown parameter path '%s'", str_of(path));
+    if (type != PARAMETERS[node].type) return result(E_INVALID_DATA_TYPE, "parameter '%s' is not of the given type", str_of(path));
+    *id = node;
     return OK;
 }
 static void *parameter(Device *d, int32_t id)
