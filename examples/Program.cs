@@ -25,7 +25,10 @@ class Program
 
             IEventManager events = handle.EventManager;
             Console.WriteLine("Events: " + string.Join(", ", events.GetEventsNameCollection()));
-            events.RegisterEventListener("DEVICE.StatusChanged", new Action<string, DeviceStatus>((camera, status) => Console.WriteLine("  event DEVICE.StatusChanged: " + camera + " " + status)));
+            events.RegisterEventListener("DEVICE.Status", new EventDelegates.Device.Status((camera, status) => Console.WriteLine("  event DEVICE.Status: " + camera + " " + status)));
+            events.RegisterEventListener("DEVICE.DataFrame", new EventDelegates.Device.DataFrame((camera, frameId) => Console.WriteLine("  event DEVICE.DataFrame: " + camera + " frame " + frameId)));
+            events.RegisterEventListener("SYSTEM.Error", new EventDelegates.System.Error((camera, error, isFatal) => Console.WriteLine("  event SYSTEM.Error: " + camera + " " + error.ErrorCode + " \"" + error.Message + "\" fatal " + isFatal)));
+            EventDelegates.System.Event onEvent = (camera, eventName, parameters) => Console.WriteLine("  event SYSTEM.Event: " + eventName + " (" + string.Join(", ", parameters) + ")");
             events.RegisterEventListener("SCENE.Moved", new Action<string, int, Vector3>((path, frame, position) => Console.WriteLine("  event SCENE.Moved: " + path + " frame " + frame + " at " + position)));
             events.RegisterEventListener("DEVICE.Message", new Action<string>(text => Console.WriteLine("  event DEVICE.Message: " + text)));
 
@@ -45,7 +48,9 @@ class Program
             IDataHandle<Vector3[]> corners = device.RegisterDataHandle<Vector3[]>("SCENE.Corners");
             IDataHandle<IImageData> depth = device.RegisterDataHandle<IImageData>("SOURCE.DepthImage");
 
+            Console.WriteLine("Update before start: " + device.UpdateFrame(true));
             device.Start();
+            events.RegisterEventListener("SYSTEM.Event", onEvent);
             for (int i = 0; i < 2; ++i)
             {
                 device.UpdateFrame(true);
@@ -53,6 +58,7 @@ class Program
                 Console.WriteLine("Frame " + device.FrameId + " (" + device.Status + "): number " + frameNumber.Value + ", camera " + cameraName.Value + ", centroid " + centroid.Value);
                 device.ReleaseFrame();
             }
+            events.UnregisterEventListener("SYSTEM.Event", onEvent);
 
             Vector3 c = centroid.Value;
             Vector3[] box = corners.Value;

@@ -20,6 +20,10 @@ typedef struct { uint32_t width, height, channels, depth, pixelType; } ImgInfo;
 typedef struct { ImgInfo info; void *raw; } SkImage;
 typedef struct { uint32_t count, elemSize; char *data; } SkArray;
 typedef struct { uint32_t id; SkString name; } SkEnumValue;
+/* An error as an event passes it (destructor, message, module, code, success, child), and a raw
+   datum: a pointer to a value with the type info, type name and characteristics of that value. */
+typedef struct { void *destructor; SkString message; uint32_t module, code; int32_t success; void *child; } ErrorCpp;
+typedef struct { void *data; struct { uint32_t id; SkString name; uint32_t characteristics; } type; void *counter; } RawData;
 typedef struct { uint32_t count; SkEnumValue *values; } SkEnumMapper;
 typedef struct { SkString description; int count; SkString names[2], values[2]; } SkMetaInfo;
 typedef struct { char isLocal; SkString remoteIP; int32_t remotePort; SkString configFileName, binDir, paramSettingFile, layersToLoad;
@@ -91,7 +95,7 @@ static const TypeDef TYPES[] = {
     {T_COLOR4C, "Color4c", 4, 'C'}, {T_ENUM, "Enum", 4, 'E'}, {T_FRAME, "Frame", 8, 'M'}, {T_IMAGE, "Image", sizeof(SkImage), 'I'},
     {T_MATRIX4, "Matrix4", 64, '4'}, {T_STRING, "String", sizeof(SkString), 'S'}, {T_VECTOR2, "Vector2", 8, 'V'},
     {T_VECTOR2I, "Vector2i", 8, 'w'}, {T_VECTOR3, "Vector3", 12, '3'}, {T_ATTRIBUTES, "Attributes", 4, 'A'},
-    {T_ERROR, "Error", sizeof(ErrorC), 'e'}, {T_FUNCTIONTYPEINFO, "FunctionTypeInfo", 4, 'F'}, {T_RAWDATA, "RawData", 24, 'R'},
+    {T_ERROR, "Error", sizeof(ErrorC), 'e'}, {T_FUNCTIONTYPEINFO, "FunctionTypeInfo", 4, 'F'}, {T_RAWDATA, "RawData", sizeof(RawData), 'R'},
     {T_TYPEINFO, "TypeInfo", 4, 'T'},
 };
 #define COUNT(a) (sizeof(a) / sizeof((a)[0]))
@@ -136,7 +140,8 @@ static const char *const SIGNATURES[] = {
     [84] = "vSfEu", [85] = "vSEi33", [86] = "vSEu", [87] = "vSiiu",
 };
 enum { F_VOID_STRING = 9, F_RETURNBOOL_INT32T = 22, F_RETURNINT32T_STRING = 25, F_RETURNSTRING_STRING = 30,
-       F_RETURNVOID_STRING = 37, F_VOID_INT32T = 54, F_VOID_STRING_ENUM = 60, F_VOID_STRING_INT32T_VECTOR3 = 67 };
+       F_RETURNVOID_STRING = 37, F_VOID_STRING_ENUM = 60, F_VOID_STRING_STRING_ARRAYRAWDATA_FUNCTIONTYPEINFO = 63,
+       F_VOID_STRING_ERROR_BOOL = 64, F_VOID_STRING_INT32T_VECTOR3 = 67, F_VOID_STRING_UINT32T = 72 };
 
 static const char *signature(uint32_t f) { return f < COUNT(SIGNATURES) ? SIGNATURES[f] : NULL; }
 /* Type info of token i of a signature (0 is the return type); 0 with *found unset past the end. */
@@ -307,12 +312,15 @@ static const Node PARAMETERS[] = {
     {"SOURCE.Label", T_STRING, "prefix of SOURCE.CameraName"},
     {"SCENE.Origin", T_VECTOR3, "position of SCENE.Centroid at frame 0"},
 };
-enum { EV_FRAME, EV_MOVED, EV_STATUS, EV_MESSAGE, EVENT_COUNT };
+enum { EV_DATA_FRAME, EV_MOVED, EV_STATUS, EV_MESSAGE, EV_ERROR, EV_EVENT, EVENT_COUNT };
 static const Node EVENTS[] = {
-    {"DEVICE.Frame", F_VOID_INT32T, "raised by each frame update with the new frame number"},
+    {"DEVICE.DataFrame", F_VOID_STRING_UINT32T, "raised by each frame update with the camera name and the new frame id"},
     {"SCENE.Moved", F_VOID_STRING_INT32T_VECTOR3, "raised by each frame update with the path, frame number and SCENE.Centroid"},
-    {"DEVICE.StatusChanged", F_VOID_STRING_ENUM, "raised by start and stop with the camera name and the device status"},
+    {"DEVICE.Status", F_VOID_STRING_ENUM, "raised by start and stop with the camera name and the device status"},
     {"DEVICE.Message", F_VOID_STRING, "raised by the DEVICE.Notify command with its text"},
+    {"SYSTEM.Error", F_VOID_STRING_ERROR_BOOL, "raised when a device call fails, with the camera name and the error it returns"},
+    {"SYSTEM.Event", F_VOID_STRING_STRING_ARRAYRAWDATA_FUNCTIONTYPEINFO,
+     "raised with each other event, with the camera name, the event's name, its arguments as raw data and its type"},
 };
 enum { C_NOTIFY, C_IS_EVEN, C_LENGTH, C_UPPER, COMMAND_COUNT };
 static const Node COMMANDS[] = {
@@ -423,26 +431,69 @@ static void *slot_value(Slot *s)
     }
 }
 
-typedef void (*IntListener)(int32_t);
+typedef void (*DataFrameListener)(SkString *, uint32_t);
 typedef void (*MovedListener)(SkString *, int32_t, const Vec3 *);
 typedef void (*StatusListener)(SkString *, const uint32_t *);
 typedef void (*TextListener)(SkString *);
-static void raise_event(Handle *h, int event, const char *text, int32_t number, const Vec3 *vector)
+typedef void (*ErrorListener)(SkString *, const ErrorCpp *, uint8_t);
+typedef void (*GenericListener)(SkString *, SkString *, SkArray *, const uint32_t *);
+/* args points to each argument of the event, in the order of its signature. */
+static void call_listeners(Handle *h, int event, void **args)
 {
-    SkString s = {0, NULL};
-    uint32_t status = (uint32_t)number;
-    str_set(&s, text, strlen(text));
     for (int i = 0; i < h->listenerCount; ++i) {
         Listener *l = &h->listeners[i];
         if (l->event != event) continue;
         switch (event) {
-        case EV_FRAME: ((IntListener)l->function)(number); break;
-        case EV_MOVED: ((MovedListener)l->function)(&s, number, vector); break;
-        case EV_STATUS: ((StatusListener)l->function)(&s, &status); break;
-        case EV_MESSAGE: ((TextListener)l->function)(&s); break;
+        case EV_DATA_FRAME: ((DataFrameListener)l->function)(args[0], *(uint32_t *)args[1]); break;
+        case EV_MOVED: ((MovedListener)l->function)(args[0], *(int32_t *)args[1], args[2]); break;
+        case EV_STATUS: ((StatusListener)l->function)(args[0], args[1]); break;
+        case EV_MESSAGE: ((TextListener)l->function)(args[0]); break;
+        case EV_ERROR: ((ErrorListener)l->function)(args[0], args[1], *(uint8_t *)args[2]); break;
+        case EV_EVENT: ((GenericListener)l->function)(args[0], args[1], args[2], args[3]); break;
         }
     }
+}
+/* Raises the event, then SYSTEM.Event with its name and its arguments as raw data. */
+static void raise_event(Handle *h, int event, void **args)
+{
+    uint32_t type = EVENTS[event].type, count = SkFunctionTypeInfo_getNumberOfParameter(type);
+    SkString source = {0, NULL}, name = {0, NULL};
+    SkArray array = {0, sizeof(RawData), NULL};
+    void *generic[] = {&source, &name, &array, &type};
+    call_listeners(h, event, args);
+    array_resize(&array, count);
+    memset(array.data, 0, count * sizeof(RawData));
+    for (uint32_t i = 0; i < count; ++i) {
+        RawData *r = &((RawData *)array.data)[i];
+        r->data = args[i];
+        r->type.id = SkFunctionTypeInfo_getParameterTypeInfo(type, i);
+        r->type.characteristics = SkTypeInfo_getCharacteristics(r->type.id);
+        SkTypeInfo_getName(r->type.id, &r->type.name);
+    }
+    str_set(&source, h->device ? h->device->cameraName : "", h->device ? strlen(h->device->cameraName) : 0);
+    str_set(&name, EVENTS[event].name, strlen(EVENTS[event].name));
+    call_listeners(h, EV_EVENT, generic);
+    for (uint32_t i = 0; i < count; ++i) free(((RawData *)array.data)[i].type.name.ptr);
+    free(array.data); free(source.ptr); free(name.ptr);
+}
+/* Raises an event whose first argument is the given text and whose others are next and last. */
+static void raise_text(Handle *h, int event, const char *text, void *next, void *last)
+{
+    SkString s = {0, NULL};
+    void *args[] = {&s, next, last};
+    str_set(&s, text, strlen(text));
+    raise_event(h, event, args);
     free(s.ptr);
+}
+/* A failed device call raises SYSTEM.Error with the error it returns. */
+static ErrorC device_error(Device *d, ErrorC e)
+{
+    ErrorCpp error = {NULL, {0, NULL}, (uint32_t)e.module, (uint32_t)e.code, 0, NULL};
+    uint8_t isFatal = 0;
+    str_set(&error.message, e.message, strlen(e.message));
+    raise_text(d->handle, EV_ERROR, d->cameraName, &error, &isFatal);
+    free(error.message.ptr);
+    return e;
 }
 
 /* ---- context and handles ---- */
@@ -568,36 +619,36 @@ ErrorC SkDevice_getStatus(Device *d, int32_t *status) { *status = d->status; ret
 ErrorC SkDevice_getFrameId(Device *d, int32_t *frameId) { *frameId = d->frameId; return OK; }
 ErrorC SkDevice_start(Device *d)
 {
-    if (d->status & S_PLAYING) return result(E_DEVICE_START_FAILED, "the device is already started");
+    if (d->status & S_PLAYING) return device_error(d, result(E_DEVICE_START_FAILED, "the device is already started"));
     d->status |= S_PLAYING;
-    raise_event(d->handle, EV_STATUS, d->cameraName, d->status, NULL);
+    raise_text(d->handle, EV_STATUS, d->cameraName, &d->status, NULL);
     return OK;
 }
 ErrorC SkDevice_stop(Device *d, int32_t waitForStopped)
 {
     (void)waitForStopped;
-    if (!(d->status & S_PLAYING)) return result(E_INVALID_DEVICE, "the device is not started");
+    if (!(d->status & S_PLAYING)) return device_error(d, result(E_INVALID_DEVICE, "the device is not started"));
     d->status &= ~S_PLAYING;
-    raise_event(d->handle, EV_STATUS, d->cameraName, d->status, NULL);
+    raise_text(d->handle, EV_STATUS, d->cameraName, &d->status, NULL);
     return OK;
 }
 ErrorC SkDevice_updateFrame(Device *d, int32_t waitForNewFrame)
 {
     (void)waitForNewFrame;
-    if (!(d->status & S_PLAYING)) return result(E_INVALID_DEVICE, "the device is not started");
-    if (d->locked) return result(E_INVALID_DEVICE, "the frame is locked: release it first");
+    if (!(d->status & S_PLAYING)) return device_error(d, result(E_INVALID_DEVICE, "the device is not started"));
+    if (d->locked) return device_error(d, result(E_INVALID_DEVICE, "the frame is locked: release it first"));
     ++d->frameId;
     d->status |= S_DATA_VALID;
     for (int i = 0; i < d->slotCount; ++i)
         if (d->slots[i].active && d->slots[i].autoUpdate) compute(d, &d->slots[i]);
     Vec3 c = centroid(d);
-    raise_event(d->handle, EV_FRAME, "", d->frameId, NULL);
-    raise_event(d->handle, EV_MOVED, DATA[D_CENTROID].name, d->frameId, &c);
+    raise_text(d->handle, EV_DATA_FRAME, d->cameraName, &d->frameId, NULL);
+    raise_text(d->handle, EV_MOVED, DATA[D_CENTROID].name, &d->frameId, &c);
     return OK;
 }
 ErrorC SkDevice_lockFrame(Device *d)
 {
-    if (!(d->status & S_PLAYING)) return result(E_INVALID_DEVICE, "the device is not started");
+    if (!(d->status & S_PLAYING)) return device_error(d, result(E_INVALID_DEVICE, "the device is not started"));
     d->locked = 1;
     return OK;
 }
@@ -821,7 +872,7 @@ ErrorC SkCommandManager_sendCommand(Manager *m, SkString *name, uint32_t type, v
     p.id = *callerId = ++h->lastCallerId;
     p.type = SkFunctionTypeInfo_getReturnTypeInfo(type) & ~RETURN;
     switch (command) {
-    case C_NOTIFY: raise_event(h, EV_MESSAGE, str_of(parameters[0]), 0, NULL); break;
+    case C_NOTIFY: raise_text(h, EV_MESSAGE, str_of(parameters[0]), NULL, NULL); break;
     case C_IS_EVEN: p.number = *(int32_t *)parameters[0] % 2 == 0; break;
     case C_LENGTH: p.number = (int32_t)strlen(str_of(parameters[0])); break;
     case C_UPPER:
