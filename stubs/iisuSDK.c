@@ -457,6 +457,7 @@ static void call_listeners(Handle *h, int event, void **args)
 static void raise_event(Handle *h, int event, void **args)
 {
     uint32_t type = EVENTS[event].type, count = SkFunctionTypeInfo_getNumberOfParameter(type);
+    const char *camera = h->device ? h->device->cameraName : "";
     SkString source = {0, NULL}, name = {0, NULL};
     SkArray array = {0, sizeof(RawData), NULL};
     void *generic[] = {&source, &name, &array, &type};
@@ -470,7 +471,7 @@ static void raise_event(Handle *h, int event, void **args)
         r->type.characteristics = SkTypeInfo_getCharacteristics(r->type.id);
         SkTypeInfo_getName(r->type.id, &r->type.name);
     }
-    str_set(&source, h->device ? h->device->cameraName : "", h->device ? strlen(h->device->cameraName) : 0);
+    str_set(&source, camera, strlen(camera));
     str_set(&name, EVENTS[event].name, strlen(EVENTS[event].name));
     call_listeners(h, EV_EVENT, generic);
     for (uint32_t i = 0; i < count; ++i) free(((RawData *)array.data)[i].type.name.ptr);
