@@ -133,7 +133,7 @@ namespace Iisu.PInvoke
                         objParam = Convert.ToUInt32(objParam);
                         paramType = typeof(UInt32);
                     }
-                    else if (EventManagerImpl.ManagedDataFactory.IsEnumeration(paramNativeInfo) && objParam.GetType().IsSubclassOf(typeof(IEnum)))
+                    else if (EventManagerImpl.ManagedDataFactory.IsEnumeration(paramNativeInfo) && objParam is IEnum)
                     {
                         objParam = ((IEnum)objParam).Value;
                         paramType = typeof(UInt32);

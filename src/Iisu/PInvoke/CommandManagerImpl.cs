@@ -666,7 +666,7 @@ namespace Iisu.PInvoke {
 			/// </summary>
 			private class EnumObject : INativeObject {
 				private readonly IEnumMapper _mapper;
-				private readonly uint _typedData;
+				private uint _typedData;
 				private GCHandle _pinHandle;
 
 				public EnumObject(IEnumMapper mapper) {
@@ -696,6 +696,8 @@ namespace Iisu.PInvoke {
 				}
 
 				public void Unpin() {
+					// Native code wrote into the pinned box, not into the field.
+					_typedData = (uint) _pinHandle.Target;
 					_pinHandle.Free();
 				}
 
