@@ -49,8 +49,24 @@ namespace Iisu.Tests
         }
 
         [Fact]
+        public void DeviceInitializedWithoutConfigurationUsesTheHandlesConfigurator()
+        {
+            using (var s = new Session())
+            using (IHandle handle = Iisu.Context.CreateHandle(s.Configurator))
+            {
+                IDevice device = handle.InitializeDevice();
+                var name = device.RegisterDataHandle<string>("SOURCE.CameraName");
+                device.Start();
+                device.UpdateFrame(true);
+                Assert.Equal("cam", name.Value);
+            }
+        }
+
+        [Fact]
         public void DefaultHandleTakesItsBinDirectoryFromTheSdkVariable()
         {
+            Assert.NotNull(Iisu.Context);
+            Assert.DoesNotContain("", Environment.GetEnvironmentVariable("PATH").Split(Path.PathSeparator));
             Environment.SetEnvironmentVariable("IISU_SDK_DIR", "/opt/sdk");
             try
             {

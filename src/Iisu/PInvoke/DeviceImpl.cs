@@ -88,6 +88,7 @@ namespace Iisu.PInvoke
         public DeviceImpl(HandleImpl handle)
         {
             _handle = handle;
+            _configurator = handle.Configurator;
             if (_configurator == null)
             {
                 var initDeviceResult = HandleFunctions.iisuHandle_initializeDevice(handle.HandlePtr, null, out _devicePtr);
