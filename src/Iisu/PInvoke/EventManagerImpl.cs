@@ -255,6 +255,14 @@ namespace Iisu.PInvoke
                         nativeParameterTypes.Add(nativeType);
                     }
                 }
+                // The native callback still receives every event argument, so the trailing ones
+                // that the delegate leaves out keep their place in the signature.
+                for (uint i = (uint)parameterInfos.Length; i < parameterCount; ++i)
+                {
+                    Type nativeType;
+                    ManagedDataFactory.GetNativeDataStorageTypeInManaged(funcTypeInfo.GetParameterTypeInfo(i), out nativeType);
+                    nativeParameterTypes.Add(nativeType);
+                }
 
                 object instance;
                 MethodInfo methodInfo;
@@ -901,6 +909,17 @@ namespace Iisu.PInvoke
                         byte value = (byte)nativeObject;
                         bool result = (value == 0) ? false : true;
                         return result;
+                    }
+                    // Enumerations passed by value come in as a uint.
+                    if (nativeObject is uint && IsEnumeration(typeinfo))
+                    {
+                        uint value = (uint)nativeObject;
+                        if (parameterType.IsEnum)
+                            return Enum.ToObject(parameterType, value);
+                        if (parameterType == typeof(int))
+                            return (int)value;
+                        if (parameterType == typeof(IEnum))
+                            return new EnumImpl(value, null);
                     }
                 }
                 throw new DotNetIisuException(string.Format("Unexpected native type '{0}' received while expecting type '{1}' inside event listener",
