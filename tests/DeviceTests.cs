@@ -56,6 +56,12 @@ namespace Iisu.Tests
                 Assert.Equal(4, box.Length);
                 Assert.Equal(24u, image.Value.ImageInfos.BytesRaw);
                 Assert.Equal(1020, System.Runtime.InteropServices.Marshal.ReadInt16(image.Value.Raw));
+                IImageData copy = image.Value.Clone();
+                IImageInfos smaller = copy.ImageInfos;
+                smaller.Width = 2;
+                copy.Resize(smaller, false);
+                copy.CopyFrom(image.Value);
+                Assert.Equal(24u, copy.ImageInfos.BytesRaw);
                 Assert.Equal(new[] { "SOURCE.FrameNumber", "SCENE.Centroid", "SOURCE.CameraName", "SCENE.Pose", "SCENE.Color", "SCENE.Corners", "SOURCE.DepthImage" },
                     d.GetDataNameCollection(true));
             }

@@ -21,7 +21,7 @@ namespace Iisu.PInvoke
 
         /// <summary>
         /// This is a cached copy of the native image infos. It is refreshed only by the
-        /// constructor, the NativeImagePtr setter and Resize.
+        /// constructor, the NativeImagePtr setter, Resize and CopyFrom.
         /// </summary>
         private ImgInfoImpl _infos;
         /// <summary>
@@ -171,6 +171,7 @@ namespace Iisu.PInvoke
                 return;
             }
             SkImageFunctions.SkImage_copyImage(tmp._imagePtr, _imagePtr);
+            SkImageFunctions.SkImage_getImageInfos(_imagePtr, ref _infos);
            
 
         }
