@@ -106,7 +106,7 @@ namespace Iisu.PInvoke
 			ErrorC rc = ContextFunctions.SkContext_flushLogs(_contextPtr);
 			if (!rc.Success)
 			{
-				rc.CreateException();
+				throw rc.CreateException();
 			}
 		}
 
@@ -116,7 +116,7 @@ namespace Iisu.PInvoke
 			// InvalidCastException before the native call is made.
 			ErrorC rc = ContextFunctions.SkContext_registerHandle( ContextPtr, ((HandleImpl)handle).HandlePtr);
 			if ( !rc.Success )
-				rc.CreateException() ;
+				throw rc.CreateException() ;
 			((HandleImpl)handle).Context = this;
 		}
 
