@@ -130,8 +130,8 @@ namespace Iisu
             var pathEntries = new List<string>(path.Split(new string[] { pathSeparator }, StringSplitOptions.None));
 
             // Prepending puts the SDK directory ahead of every other entry, so its DLLs win over
-            // same-named ones elsewhere.
-            if (!pathEntries.Contains(binDir))
+            // same-named ones elsewhere. With no SDK directory PATH is left as it is.
+            if (binDir != null && !pathEntries.Contains(binDir))
             {
                 Environment.SetEnvironmentVariable("PATH", binDir + pathSeparator + path);
             }
@@ -143,7 +143,7 @@ namespace Iisu
                 // The current directory is process-wide; changing it affects other threads until
                 // it is restored.
                 String currentDirectory = Environment.CurrentDirectory;
-                Environment.CurrentDirectory = binDir;
+                Environment.CurrentDirectory = binDir ?? currentDirectory;
                 // A failed load yields a zero handle and no exception here; the error only appears
                 // at the first call into the SDK.
                 _sdkdllHandler = IisuFunctions.WindowsFunctions.LoadLibrary("iisuSDK.dll");
@@ -187,6 +187,7 @@ namespace Iisu
                     {
                         binDir = null;
                     }
+                    key.Close();
                 }
 
                 // The RT key is read only when the SDK key is absent or has no usable Install_Dir.
@@ -208,12 +209,13 @@ namespace Iisu
                         {
                             binDir = null;
                         }
+                        key.Close();
                     }
                 }
             }
 
-            // Null when nothing was found; the PATH and working-directory logic in FixPath does
-            // not handle null.
+            // Null when nothing was found; FixPath then leaves PATH and the working directory as
+            // they are.
             return binDir;
         }
         #endregion
