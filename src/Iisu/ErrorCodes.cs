@@ -53,7 +53,7 @@ namespace Iisu
 		UnsupportedCameraVersion = 0x724,
 		CameraDdlNotFound = 0x725,
 		CameraDllLoadingFailed = 0x726,
-		CameraInitialisationFailed = 0x726,
+		CameraInitialisationFailed = 0x727,
         ProcessPulseFrameFailed = 0x800,
         IisuDllLoadingFailed = 0x900,
         ServerConnectionFailed = 0x901,

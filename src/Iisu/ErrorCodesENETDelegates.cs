@@ -8,13 +8,13 @@ namespace Iisu
     {
         /* automatically generated */
         public ErrorCodes Code {
-            // Keeps only the upper 16 bits. For example, 0x12345678 gives 0x12340000.
-            get { return (ErrorCodes) (0xFFFF0000 & this.error); }
+            // Keeps only the lower 16 bits. For example, 0x12345678 gives 0x5678.
+            get { return (ErrorCodes) (0x0000FFFF & this.error); }
         }
         public string Message {
             get {
                 // The same mask as Code is applied before matching a name.
-                switch((ErrorCodes) (0xFFFF0000 & this.error)) {
+                switch((ErrorCodes) (0x0000FFFF & this.error)) {
                     case ErrorCodes.Success:
                         return "Success";
                     case ErrorCodes.Internal:

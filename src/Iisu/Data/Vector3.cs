@@ -871,9 +871,8 @@ namespace Iisu.Data
             }
             catch (NotSupportedException)
             {
-                // Only NotSupportedException from the base conversion is swallowed, and a plain
-                // object is returned instead.
-                return new object();
+                // A conversion the base converter does not support is reported to the caller.
+                throw;
             }
         }
 

@@ -41,14 +41,14 @@ namespace Iisu.PInvoke.Interop
         #region C# wrappers
 
         /// <summary>
-        /// The name is copied into a managed string, but unlike the other wrappers the native
-        /// string is never passed to iisu_destroyString here.
+        /// The name is copied into a managed string, then the native string is destroyed.
         /// </summary>
         public static ErrorC SkEventManager_getEventName(IntPtr manager, uint index, out String name)
         {
             IntPtr namePtr = SkStringFunctions.iisu_createString();
             ErrorC returnValue = SkEventManager_getEventName(manager, index, namePtr);
             name = SkStringFunctions.SkString_ptr(namePtr);
+            SkStringFunctions.iisu_destroyString(namePtr);
             return returnValue;
         }
 
