@@ -794,7 +794,7 @@ namespace Iisu.PInvoke {
             TypeInfoC returnType = _functionTypeInfo.GetReturnTypeInfo();
             // The return wrapper is kept only for the one type ID tested here; every other type is
             // unwrapped as in WaitForReturnValue.
-            if (!returnType.IsReturn || returnType.TypeID != 2000070)
+            if (!returnType.IsReturn || returnType.TypeID != (uint)TypeInfoDefinition.RESULT_ID)
                 returnType = returnType.RemoveReturn();
 
             CommandManagerImpl.INativeObject iBuffer = CommandManagerImpl.NativeDataFactory.CreateObjectFromNativeType(returnType);
