@@ -348,9 +348,9 @@ namespace Iisu.PInvoke {
 						return new StringArrayObject(typeinfo);
 					}
 
-					// Non-string arrays use StringArrayValue of the element type; for example,
-					// float[] gives StringArrayValue<float>.
-					Type constructedClass = typeof(StringArrayValue<>).MakeGenericType(type.GetElementType());
+					// Non-string arrays use ArrayValue of the element type; for example,
+					// float[] gives ArrayValue<float>.
+					Type constructedClass = typeof(ArrayValue<>).MakeGenericType(type.GetElementType());
 					return (INativeObject) Activator.CreateInstance(constructedClass, typeinfo);
 				}
 				if (type == typeof(bool)) {
@@ -474,12 +474,12 @@ namespace Iisu.PInvoke {
 			/// Same native array handling, but each element is copied out as a T with
 			/// Marshal.PtrToStructure.
 			/// </summary>
-			private class StringArrayValue<T> : INativeObject {
+			private class ArrayValue<T> : INativeObject {
 				private readonly TypeInfoC _typeInfo;
 
 				private readonly nint _typedData;
 
-				public StringArrayValue(TypeInfoC typeInfo) {
+				public ArrayValue(TypeInfoC typeInfo) {
 					_typeInfo = typeInfo;
 					_typedData = SkArrayFunctions.iisu_createArray(typeInfo);
 				}
@@ -496,14 +496,14 @@ namespace Iisu.PInvoke {
 
 				public object ConvertToManaged() {
 					int sz = (int) SkArrayFunctions.SkArray_getSize(_typedData, _typeInfo);
-					T[] stringVals = new T[sz];
+					T[] values = new T[sz];
 					for (int i = 0; i < sz; i++) {
 						nint elemPtr = SkArrayFunctions.SkArray_getElementPtr(_typedData, _typeInfo, i);
 						T elem = (T) Marshal.PtrToStructure(elemPtr, typeof(T));
-						stringVals[i] = elem;
+						values[i] = elem;
 					}
 
-					return stringVals;
+					return values;
 				}
 
 				public nint Pin() {

@@ -10,8 +10,8 @@ using Iisu.PInvoke.Interop;
 namespace Iisu.PInvoke {
   internal class DynamicNativeFunctionCallback21 {
     public Delegate ConstructProxyDelegate(Delegate d, FunctionTypeInfoC funcTypeInfo) {
-      Dlg destructedFunc = delegate(nint a1, uint a2) { EventManagerImpl.ManagedDataFactory.CallDelegate(new List<object> { a1, a2 }, d, funcTypeInfo); };
-      return destructedFunc;
+      Dlg proxyDlg = delegate(nint a1, uint a2) { EventManagerImpl.ManagedDataFactory.CallDelegate(new List<object> { a1, a2 }, d, funcTypeInfo); };
+      return proxyDlg;
     }
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]

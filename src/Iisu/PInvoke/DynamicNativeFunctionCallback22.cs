@@ -10,8 +10,8 @@ using Iisu.PInvoke.Interop;
 namespace Iisu.PInvoke {
 	internal class DynamicNativeFunctionCallback22 {
 		public Delegate ConstructProxyDelegate(Delegate d, FunctionTypeInfoC funcTypeInfo) {
-			Dlg destructedFunc = delegate(short a1) { EventManagerImpl.ManagedDataFactory.CallDelegate(new List<object> { a1 }, d, funcTypeInfo); };
-			return destructedFunc;
+			Dlg proxyDlg = delegate(short a1) { EventManagerImpl.ManagedDataFactory.CallDelegate(new List<object> { a1 }, d, funcTypeInfo); };
+			return proxyDlg;
 		}
 
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]

@@ -10,8 +10,8 @@ using Iisu.PInvoke.Interop;
 namespace Iisu.PInvoke {
 	internal class DynamicNativeFunctionCallback24 {
 		public Delegate ConstructProxyDelegate(Delegate d, FunctionTypeInfoC funcTypeInfo) {
-			Dlg destructedFunc = delegate(nint a1, float a2, nint a3, uint a4) { EventManagerImpl.ManagedDataFactory.CallDelegate(new List<object> { a1,a2,a3,a4 }, d, funcTypeInfo); };
-			return destructedFunc;
+			Dlg proxyDlg = delegate(nint a1, float a2, nint a3, uint a4) { EventManagerImpl.ManagedDataFactory.CallDelegate(new List<object> { a1,a2,a3,a4 }, d, funcTypeInfo); };
+			return proxyDlg;
 		}
 
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]

@@ -11,8 +11,8 @@ using Iisu.PInvoke.Interop;
 namespace Iisu.PInvoke {
 	internal class DynamicNativeFunctionCallback25 {
 		public Delegate ConstructProxyDelegate(Delegate d, FunctionTypeInfoC funcTypeInfo) {
-			Dlg destructedFunc = delegate(nint a1, nint a2, int a3, nint a4, nint a5) { EventManagerImpl.ManagedDataFactory.CallDelegate(new List<object> { a1,a2,a3,a4,a5 }, d, funcTypeInfo); };
-			return destructedFunc;
+			Dlg proxyDlg = delegate(nint a1, nint a2, int a3, nint a4, nint a5) { EventManagerImpl.ManagedDataFactory.CallDelegate(new List<object> { a1,a2,a3,a4,a5 }, d, funcTypeInfo); };
+			return proxyDlg;
 		}
 
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]

@@ -10,8 +10,8 @@ using Iisu.PInvoke.Interop;
 namespace Iisu.PInvoke {
 	internal class DynamicNativeFunctionCallback26 {
 		public Delegate ConstructProxyDelegate(Delegate d, FunctionTypeInfoC funcTypeInfo) {
-			Dlg destructedFunc = delegate(nint a1, nint a2, uint a3) { EventManagerImpl.ManagedDataFactory.CallDelegate(new List<object> { a1,a2,a3 }, d, funcTypeInfo); };
-			return destructedFunc;
+			Dlg proxyDlg = delegate(nint a1, nint a2, uint a3) { EventManagerImpl.ManagedDataFactory.CallDelegate(new List<object> { a1,a2,a3 }, d, funcTypeInfo); };
+			return proxyDlg;
 		}
 
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]

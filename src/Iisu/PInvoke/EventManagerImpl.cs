@@ -448,14 +448,14 @@ namespace Iisu.PInvoke
             key.EventName = eventName;
             key.Dlg = dlg;
 
-            RegistrationData resultyPair;
-            if (registrationList.TryGetValue(key, out resultyPair))
+            RegistrationData registrationData;
+            if (registrationList.TryGetValue(key, out registrationData))
             {
                 // we found the key, now unregister registered delegate callback
-                ErrorC tmpResult = EventManagerFunctions.SkEventManager_unregisterCDeclEventListener(_eventManagerPtr, eventName, resultyPair.proxyDelegatePtr, resultyPair.functionTypeInfo);
-                if (!tmpResult.Success)
+                ErrorC result = EventManagerFunctions.SkEventManager_unregisterCDeclEventListener(_eventManagerPtr, eventName, registrationData.proxyDelegatePtr, registrationData.functionTypeInfo);
+                if (!result.Success)
                 {
-                    throw new DotNetIisuException("iisu Device: UnregisterEventListener failed on event " + eventName, tmpResult.CreateException());
+                    throw new DotNetIisuException("iisu Device: UnregisterEventListener failed on event " + eventName, result.CreateException());
                 }
                 registrationList.Remove(key);
             }
@@ -487,13 +487,13 @@ namespace Iisu.PInvoke
 
         public IAttributes GetAttributes(string eventName)
         {
-            uint attributesPtr;
-            ErrorC result = EventManagerFunctions.SkEventManager_getAttributes(_eventManagerPtr, eventName, out attributesPtr);
+            uint attributes;
+            ErrorC result = EventManagerFunctions.SkEventManager_getAttributes(_eventManagerPtr, eventName, out attributes);
             if (!result.Success)
             {
                 throw result.CreateException();
             }
-            return new AttributeImpl(attributesPtr);
+            return new AttributeImpl(attributes);
         }
 
         internal static Dictionary<CommandManagerImpl.MyTypeCollection, CommandManagerImpl.MethodData> builtMethods = new Dictionary<CommandManagerImpl.MyTypeCollection, CommandManagerImpl.MethodData>();

@@ -48,9 +48,9 @@ namespace Iisu.PInvoke.Interop
 		{
 			// Convert.ToString turns a null object into an empty string, so a null argument gives
 			// an empty native string. The copy length is the character count of the text.
-			string testString = Convert.ToString(ManagedObj);
+			string text = Convert.ToString(ManagedObj);
 			IntPtr s = SkStringFunctions.iisu_createString();
-			SkStringFunctions.SkString_copyFrom(s, testString, testString.Length);
+			SkStringFunctions.SkString_copyFrom(s, text, text.Length);
 			return s;
 		}
 
