@@ -31,7 +31,7 @@ namespace Iisu.PInvoke
             {
                 // The masked value is cast without shifting, so enum values must carry their
                 // nibble's position, e.g. Lifecycle values are multiples of 0x10.
-                return (Accessibility)(int)(_attributes & AccessibilityMask);
+                return (Accessibility)(_attributes & AccessibilityMask);
             }
         }
 
@@ -39,7 +39,7 @@ namespace Iisu.PInvoke
         {
             get
             {
-                return (Lifecycle)(int)(_attributes & LifecycleMask);
+                return (Lifecycle)(_attributes & LifecycleMask);
             }
         }
 
@@ -47,7 +47,7 @@ namespace Iisu.PInvoke
         {
             get
             {
-                return (Permission)(int)(_attributes & PermissionMask);;
+                return (Permission)(_attributes & PermissionMask);
             }
         }
 
@@ -55,7 +55,7 @@ namespace Iisu.PInvoke
         {
             get
             {
-                return (Ownership)(int)(_attributes & OwnershipMask);
+                return (Ownership)(_attributes & OwnershipMask);
             }
         }
 
@@ -63,7 +63,7 @@ namespace Iisu.PInvoke
         {
             get
             {
-                return (NodeType)(int)(_attributes & NodeTypeMask);
+                return (NodeType)(_attributes & NodeTypeMask);
             }
         }
 
@@ -71,7 +71,7 @@ namespace Iisu.PInvoke
         {
             get 
             {
-                return (Consistence)(int)(_attributes & ConsistenceMask);
+                return (Consistence)(_attributes & ConsistenceMask);
             }
         }
 
@@ -79,7 +79,7 @@ namespace Iisu.PInvoke
         {
             get
             {
-                return (Synchronicity)(int)(_attributes & SynchronicityMask);
+                return (Synchronicity)(_attributes & SynchronicityMask);
             }
         }
 

@@ -810,7 +810,7 @@ namespace Iisu.PInvoke
                         // Any incompatibility types for both based on check of compiler ( cast check inside CLS types )
                         // but what about valuetypes and not exactly the same type?
                         if (!bCompatibleTypes && internalManagedType != null && internalManagedType.IsValueType && paramElementType.IsValueType &&
-                            Marshal.SizeOf(paramElementType) == Marshal.SizeOf((internalManagedType)))
+                            Marshal.SizeOf(paramElementType) == Marshal.SizeOf(internalManagedType))
                         {
                             // generics cast check not that intelligent, maybe nother thing in 4.0
                             bCompatibleTypes = true;
@@ -879,7 +879,7 @@ namespace Iisu.PInvoke
                             // A skeleton comes wrapped in a native array. The struct is read from
                             // the array's data pointer, not from the pointer that was passed in.
                             Data.Skeleton skeleton = (Data.Skeleton)Marshal.PtrToStructure(
-                                global::Iisu.PInvoke.Interop.SkArrayFunctions.SkArray_getPtr((IntPtr)nativeObject, typeinfo),
+                                global::Iisu.PInvoke.Interop.SkArrayFunctions.SkArray_getPtr(ptr, typeinfo),
                                 typeof(Data.Skeleton));
                             return skeleton;
                         }
@@ -887,7 +887,7 @@ namespace Iisu.PInvoke
                         {
                             // The image wraps the native pointer without copying it. The meaning
                             // of the false flag is not shown here.
-                            ImageImpl image = new ImageImpl((IntPtr)nativeObject, false);
+                            ImageImpl image = new ImageImpl(ptr, false);
                             return image;
                         }
                         else if (parameterType.IsValueType)
