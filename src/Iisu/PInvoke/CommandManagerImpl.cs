@@ -646,8 +646,7 @@ namespace Iisu.PInvoke {
 				}
 
 				public object ConvertToManaged() {
-					IEnumMapper enumMapper = new EnumMapperImpl(_ptr);
-					return enumMapper;
+					return new EnumMapperImpl(_ptr);
 				}
 
 				public nint Pin() {
@@ -691,8 +690,7 @@ namespace Iisu.PInvoke {
 
 				public nint Pin() {
 					_pinHandle = GCHandle.Alloc(_typedData, GCHandleType.Pinned);
-					nint addr = _pinHandle.AddrOfPinnedObject();
-					return addr;
+					return _pinHandle.AddrOfPinnedObject();
 				}
 
 				public void Unpin() {
@@ -775,8 +773,7 @@ namespace Iisu.PInvoke {
                 if(!err.Success) throw err.CreateException();
 
                 // Cast fails with InvalidCastException if the converted object is not a T.
-                T r = (T) iBuffer.ConvertToManaged();
-                return r;
+                return (T) iBuffer.ConvertToManaged();
             }
             finally {
                 iBuffer.Dispose();

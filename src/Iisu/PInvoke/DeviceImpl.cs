@@ -269,16 +269,14 @@ namespace Iisu.PInvoke
         {
             CheckDeviceValid();
 
-            var dataHandle = new DataHandleImpl<T>(this, path);
-            return dataHandle;
+            return new DataHandleImpl<T>(this, path);
         }
 
         public IParameterHandle<T> RegisterParameterHandle<T>(string path)
         {
             CheckDeviceValid();
 
-            var paramHandle = new ParameterHandleImpl<T>(this, path);
-            return paramHandle;
+            return new ParameterHandleImpl<T>(this, path);
         }
 
         /// <summary>
@@ -299,8 +297,7 @@ namespace Iisu.PInvoke
                     {
                         return null;
                     }
-                    IMetaInfo metaInfo = new MetaInfoImpl(metaInfoPtr);
-                    return metaInfo;
+                    return new MetaInfoImpl(metaInfoPtr);
 
                 }
                 finally

@@ -753,8 +753,7 @@ namespace Iisu.PInvoke
                     IntPtr ptr = (IntPtr)nativeObject;
                     if (parameterType == typeof(string) && IsString(typeinfo))
                     {
-                        string value = Interop.SkStringFunctions.SkString_ptr(ptr);
-                        return value;
+                        return Interop.SkStringFunctions.SkString_ptr(ptr);
                     }
                     if (parameterType == typeof(bool))
                     {
@@ -762,21 +761,18 @@ namespace Iisu.PInvoke
                         // so we marshalling from byte to bool by hand
                         byte value = (byte)Marshal.PtrToStructure(ptr, typeof(byte));
                         // Any nonzero byte counts as true, not only 1.
-                        bool result = (value == 0) ? false : true;
-                        return result;
+                        return value != 0;
                     }
                     else if (IsBasicType(parameterType))
                     {
                         // no explicit conversion needed according to marshalling
-                        object result = Marshal.PtrToStructure(ptr, parameterType);
-                        return result;
+                        return Marshal.PtrToStructure(ptr, parameterType);
                     }
                     else if (parameterType.IsEnum)
                     {
                         // strict cast, all enumerations are transfered as uint !
                         uint value = (uint)Marshal.PtrToStructure(ptr, typeof(UInt32));
-                        object result = Enum.ToObject(parameterType, value);
-                        return result;
+                        return Enum.ToObject(parameterType, value);
                     }
                     else if (parameterType == typeof(IEnum) || parameterType == typeof(object))
                     {
@@ -785,14 +781,12 @@ namespace Iisu.PInvoke
                             uint value = (uint)Marshal.PtrToStructure(ptr, typeof(UInt32));
                             // The event passes only the numeric value, so the IEnum is built
                             // without a name mapping.
-                            IEnum result = new EnumImpl(value, null);
-                            return result;
+                            return new EnumImpl(value, null);
                         }
                     }
                     if (parameterType == typeof(Error))
                     {
-                        Error result = Interop.ErrorC.ConvertError(ptr);
-                        return result;
+                        return Interop.ErrorC.ConvertError(ptr);
                     }
                     else if (parameterType.IsArray)
                     {
@@ -868,8 +862,7 @@ namespace Iisu.PInvoke
                         Type paramElementType;
                         if (GetRelatedManagedType(rawData.Type.TypeID, out paramElementType, ManagedDataFactory.Origin.Iisu))
                         {
-                            object result = ConvertFromNativeToManaged(rawData.Data, rawData.Type.TypeID, paramElementType);
-                            return result;
+                            return ConvertFromNativeToManaged(rawData.Data, rawData.Type.TypeID, paramElementType);
                         }
                     }
                     else
@@ -887,13 +880,11 @@ namespace Iisu.PInvoke
                         {
                             // The image wraps the native pointer without copying it. The meaning
                             // of the false flag is not shown here.
-                            ImageImpl image = new ImageImpl(ptr, false);
-                            return image;
+                            return new ImageImpl(ptr, false);
                         }
                         else if (parameterType.IsValueType)
                         {
-                            object result = Marshal.PtrToStructure(ptr, parameterType);
-                            return result;
+                            return Marshal.PtrToStructure(ptr, parameterType);
                         }
                     }
                 }
@@ -907,8 +898,7 @@ namespace Iisu.PInvoke
                         // so another marshalling from byte to bool by hand due to packaging and
                         // preventing unmanaged debug heap error messages
                         byte value = (byte)nativeObject;
-                        bool result = (value == 0) ? false : true;
-                        return result;
+                        return value != 0;
                     }
                     // Enumerations passed by value come in as a uint.
                     if (nativeObject is uint && IsEnumeration(typeinfo))

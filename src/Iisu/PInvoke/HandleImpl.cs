@@ -97,8 +97,7 @@ namespace Iisu.PInvoke
 
         public IDeviceConfiguration CreateDeviceConfiguration()
         {
-            IDeviceConfiguration ret = new DeviceConfigurationImpl();
-            return ret;
+            return new DeviceConfigurationImpl();
         }
 
         /// <summary>

@@ -99,8 +99,7 @@ namespace Iisu.PInvoke
             get {
                     // The pointer is fetched from the native image on every access instead of
                     // being cached.
-                    System.IntPtr rawPtr = SkImageFunctions.SkImage_getRAW(_imagePtr);
-                    return rawPtr;
+                    return SkImageFunctions.SkImage_getRAW(_imagePtr);
                 }
         }
         //! \~ french

@@ -95,8 +95,7 @@ namespace Iisu.PInvoke
 				}
 
 				// Other type not handled.
-				string message = "type '" + type + "' is not supported";
-				throw new NotSupportedException(message);
+				throw new NotSupportedException("type '" + type + "' is not supported");
 			}
 			set
 			{

@@ -75,9 +75,7 @@ namespace Iisu.PInvoke.Interop
 			ErrorCpp errCpp = (ErrorCpp)Marshal.PtrToStructure(ptr, typeof(ErrorCpp));
 			Error err = ErrorC.ConvertError(errCpp.Child);
 			string message = Marshal.PtrToStringAnsi(errCpp.Message.Description.ptr);
-            Error ret =  new Error( (ErrorCodes)errCpp.Code, errCpp.Module, message, err);
-
-            return ret;
+			return new Error((ErrorCodes)errCpp.Code, errCpp.Module, message, err);
 		}
 	}
 

@@ -56,8 +56,7 @@ namespace Iisu.PInvoke.Interop
 
 		public object MarshalNativeToManaged(IntPtr pNativeData)
 		{
-			string s = SkStringFunctions.SkString_ptr(pNativeData);
-			return s;
+			return SkStringFunctions.SkString_ptr(pNativeData);
 		}
 	}
 

@@ -27,8 +27,7 @@ namespace Iisu.PInvoke.Interop
 		{
 			get
 			{
-				uint id = SKTypeInfoFunctions.SkTypeInfo_getTypeID(	_typeinfoID);
-				return id;
+				return SKTypeInfoFunctions.SkTypeInfo_getTypeID(_typeinfoID);
 			}
 		}
 
@@ -43,8 +42,7 @@ namespace Iisu.PInvoke.Interop
 				// Each Is… property makes one native call and masks one bit. Reading several flags
 				// therefore costs one call per flag; the bitmask is not cached.
 				TypeInfoCharacteristic characteristics = SKTypeInfoFunctions.SkTypeInfo_getCharacteristics(_typeinfoID);
-				bool flag = (characteristics & TypeInfoCharacteristic.IS_METAINFO) != 0;
-				return flag;
+				return (characteristics & TypeInfoCharacteristic.IS_METAINFO) != 0;
 			}
 		}
 
@@ -57,8 +55,7 @@ namespace Iisu.PInvoke.Interop
 			get
 			{
 				TypeInfoCharacteristic characteristics = SKTypeInfoFunctions.SkTypeInfo_getCharacteristics(_typeinfoID);
-				bool flag = (characteristics & TypeInfoCharacteristic.IS_CONST_REF) != 0;
-				return flag;
+				return (characteristics & TypeInfoCharacteristic.IS_CONST_REF) != 0;
 			}
 		}
 
@@ -73,8 +70,7 @@ namespace Iisu.PInvoke.Interop
 			get
 			{
 				TypeInfoCharacteristic characteristics = SKTypeInfoFunctions.SkTypeInfo_getCharacteristics(_typeinfoID);
-				bool flag = (characteristics & TypeInfoCharacteristic.IS_EVENT) != 0;
-				return flag;
+				return (characteristics & TypeInfoCharacteristic.IS_EVENT) != 0;
 			}
 		}
 
@@ -86,8 +82,7 @@ namespace Iisu.PInvoke.Interop
 			get
 			{
 				TypeInfoCharacteristic characteristics = SKTypeInfoFunctions.SkTypeInfo_getCharacteristics(_typeinfoID);
-				bool flag = (characteristics & TypeInfoCharacteristic.IS_IISU_DATA) != 0;
-				return flag;
+				return (characteristics & TypeInfoCharacteristic.IS_IISU_DATA) != 0;
 			}
 		}
 
@@ -99,8 +94,7 @@ namespace Iisu.PInvoke.Interop
 			get
 			{
 				TypeInfoCharacteristic characteristics = SKTypeInfoFunctions.SkTypeInfo_getCharacteristics(_typeinfoID);
-				bool flag = (characteristics & TypeInfoCharacteristic.IS_SERIALIZABLE) != 0;
-				return flag;
+				return (characteristics & TypeInfoCharacteristic.IS_SERIALIZABLE) != 0;
 			}
 		}
 
@@ -112,8 +106,7 @@ namespace Iisu.PInvoke.Interop
 			get
 			{
 				TypeInfoCharacteristic characteristics = SKTypeInfoFunctions.SkTypeInfo_getCharacteristics(_typeinfoID);
-				bool flag = (characteristics & TypeInfoCharacteristic.IS_ARRAY) != 0;
-				return flag;
+				return (characteristics & TypeInfoCharacteristic.IS_ARRAY) != 0;
 			}
 		}
 
@@ -133,8 +126,7 @@ namespace Iisu.PInvoke.Interop
 		{
 			get
 			{
-				string nm = SKTypeInfoFunctions.SkTypeInfo_getName(_typeinfoID);
-				return nm;
+				return SKTypeInfoFunctions.SkTypeInfo_getName(_typeinfoID);
 			}
 		}
 
