@@ -1,5 +1,5 @@
 /*
- * Custom marshaller that turns a managed device configuration into a native block and back. Going
+ * Custom marshaller that turns a managed handle configuration into a native block and back. Going
  * out, each of the six text settings becomes a native string object whose contents are copied by
  * value into the block. The object's pointer is also kept in the block, so CleanUpNativeData can
  * destroy all six objects and then free the block. Coming back, the text is read from the embedded
