@@ -848,31 +848,22 @@ namespace Iisu.Data
         public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture,
          object value, Type destinationType)
         {
-            try
+            if (destinationType == typeof(Vector3) && value.GetType() == typeof(Vector3))
             {
-                if (destinationType == typeof(Vector3) && value.GetType() == typeof(Vector3))
-                {
-                    return (Vector3)value;
-                }
-                else if (destinationType == typeof(string))
-                {
-                    // Any value that is not a Vector3 makes this cast throw InvalidCastException,
-                    // which is not caught below.
-                    return ((Vector3)value).ToString();
-                }
-                else if (destinationType == typeof(Vector3) && value.GetType() == typeof(string))
-                {
-                    return ConvertFrom(context, culture, value);
-                }
-                else
-                {
-                    return base.ConvertTo(context, culture, value, destinationType);
-                }
+                return (Vector3)value;
             }
-            catch (NotSupportedException)
+            else if (destinationType == typeof(string))
             {
-                // A conversion the base converter does not support is reported to the caller.
-                throw;
+                // Any value that is not a Vector3 makes this cast throw InvalidCastException.
+                return ((Vector3)value).ToString();
+            }
+            else if (destinationType == typeof(Vector3) && value.GetType() == typeof(string))
+            {
+                return ConvertFrom(context, culture, value);
+            }
+            else
+            {
+                return base.ConvertTo(context, culture, value, destinationType);
             }
         }
 
